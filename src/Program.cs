@@ -1,0 +1,15 @@
+namespace SimpleGame
+{
+#if WINDOWS || XBOX
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            using (GameEngine game = new GameEngine())
+            {
+                game.Run();
+            }
+        }
+    }
+#endif
+}
