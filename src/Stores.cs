@@ -35,18 +35,15 @@ namespace SimpleGame
             Stores.device = device;
             try
             {
-                using (StorageContainer container = device.OpenContainer(ContainerName))
+                string path = TablePath();
+                if (!File.Exists(path))
                 {
-                    string path = Path.Combine(container.Path, FileName);
-                    if (!File.Exists(path))
-                    {
-                        Save();
-                        return;
-                    }
-                    using (FileStream stream = File.OpenRead(path))
-                    {
-                        theData = (HighScoreData)serializer.Deserialize(stream);
-                    }
+                    Save();
+                    return;
+                }
+                using (FileStream stream = File.OpenRead(path))
+                {
+                    theData = (HighScoreData)serializer.Deserialize(stream);
                 }
             }
             catch (Exception e)
@@ -82,12 +79,22 @@ namespace SimpleGame
             return -1;
         }
 
+        /// <summary>
+        /// The table's file in the game's container on the device.
+        /// </summary>
+        static string TablePath()
+        {
+            using (StorageContainer container = device.OpenContainer(ContainerName))
+            {
+                return Path.Combine(container.Path, FileName);
+            }
+        }
+
         static void Save()
         {
             try
             {
-                using (StorageContainer container = device.OpenContainer(ContainerName))
-                using (FileStream stream = File.Create(Path.Combine(container.Path, FileName)))
+                using (FileStream stream = File.Create(TablePath()))
                 {
                     serializer.Serialize(stream, theData);
                 }
