@@ -150,16 +150,26 @@ namespace SimpleGame
         }
 
         /// <summary>
+        /// A message asked for while another Guide screen was open. Update shows it once that
+        /// screen has closed.
+        /// </summary>
+        static string waitingWarning;
+        string waitingQuitMessage;
+
+        /// <summary>
         /// Shows a one-button alert and returns at once. The result is only collected in the
         /// nothing callback.
         /// </summary>
         public static void storageWarning(string warning)
         {
-            // Spins until any open Guide screen closes, because only one Guide message box can be
-            // open at a time.
-            while (Guide.IsVisible)
+            // Only one Guide message box can be open at a time, so while any Guide screen is open
+            // the warning waits for Update.
+            if (Guide.IsVisible)
             {
+                waitingWarning = warning;
+                return;
             }
+            waitingWarning = null;
             string[] a = { "Ok" };
             
             Guide.BeginShowMessageBox(
@@ -175,9 +185,12 @@ namespace SimpleGame
         /// </summary>
         public void messageBeforeQuit(string warning)
         {
-            while (Guide.IsVisible)
+            if (Guide.IsVisible)
             {
+                waitingQuitMessage = warning;
+                return;
             }
+            waitingQuitMessage = null;
             string[] a = { "Quit" };
 
             Guide.BeginShowMessageBox(
@@ -518,7 +531,12 @@ namespace SimpleGame
                         gamer = null;
                         profile = null;
                         profilepic = null;
+                        if (avatarRenderer != null)
+                            avatarRenderer.Dispose();
+                        if (avatarRendererGame != null)
+                            avatarRendererGame.Dispose();
                         avatarRenderer = null;
+                        avatarRendererGame = null;
                         avatarDescription = null;
                         pleaseSignIn = true;
                         hasGamer = false;
@@ -599,12 +617,17 @@ namespace SimpleGame
 
 
         /// <summary>
-        /// Order per frame: audio, trial limit, play simulation, sign-in bookkeeping, avatar
-        /// animation, and then the input for the current screen.
+        /// Order per frame: audio, waiting messages, trial limit, play simulation, sign-in
+        /// bookkeeping, avatar animation, and then the input for the current screen.
         /// </summary>
         protected override void Update(GameTime gameTime)
         {
             audioEngine.Update();
+
+            if (waitingWarning != null && Guide.IsVisible == false)
+                storageWarning(waitingWarning);
+            if (waitingQuitMessage != null && Guide.IsVisible == false)
+                messageBeforeQuit(waitingQuitMessage);
 
             // The trial ends a run once the score passes 1200. The score is saved first, so the
             // table shown in state 6 includes this run.
@@ -979,7 +1002,7 @@ namespace SimpleGame
                 {
                     // An asteroid hits when it covers the bottom-right corner of the player box. A
                     // shield absorbs the hit and triggers an explosion. With no shield the score
-                    // is saved and the run ends.
+                    // is saved and the run ends, once even when several asteroids hit together.
                     if (c.locSize.Contains(new Point((int)gamestate.spx + xoff + 30, (int)gamestate.spy + yoff + 40)))
                     {
                         if (gamestate.shields > 0)
@@ -988,7 +1011,7 @@ namespace SimpleGame
                             explode(adding);
                             removing.Add(c);
                         }
-                        else
+                        else if (gamestate.state == 1)
                         {
 
                             saveHighScoreNow();

@@ -102,7 +102,7 @@ namespace SimpleGame
                     // size 0, so destroy and checkForFailureCondition ignore it until its size
                     // passes 0.99.
                     if(grid[y,x].shrinking == true && grid[y,x].size <=0.02f){
-                        this.grid[y, x] = new Node(r.Next(4));
+                        this.grid[y, x] = new Node(r.Next(this.dificulty));
                         this.grid[y, x].direction = r.Next(4);
                         this.grid[y, x].size = 0;
                     }
@@ -114,15 +114,15 @@ namespace SimpleGame
         public int destroySelected()
         {
             int found_bonus = 0;
-            // Counts same-coloured neighbours that are not shrinking. A lone tile (count 0) is not
-            // cleared and scores nothing.
-            if (this.y < GameState.grid_height -1 && this.grid[this.y+1,this.x].colour == this.grid[this.y, this.x].colour && this.grid[this.y + 1, this.x].shrinking == false)
+            // Counts same-coloured neighbours that are full size and not shrinking, the ones destroy
+            // clears. A lone tile (count 0) is not cleared and scores nothing.
+            if (this.y < GameState.grid_height -1 && this.grid[this.y+1,this.x].colour == this.grid[this.y, this.x].colour && this.grid[this.y + 1, this.x].shrinking == false && this.grid[this.y + 1, this.x].size > 0.99f)
                 found_bonus++;
-            if (this.y > 0 && this.grid[this.y - 1, this.x].colour == this.grid[this.y, this.x].colour && this.grid[this.y - 1, this.x].shrinking == false)
+            if (this.y > 0 && this.grid[this.y - 1, this.x].colour == this.grid[this.y, this.x].colour && this.grid[this.y - 1, this.x].shrinking == false && this.grid[this.y - 1, this.x].size > 0.99f)
                 found_bonus++;
-            if (this.x < GameState.grid_width-1 && this.grid[this.y, this.x+1].colour == this.grid[this.y, this.x].colour && this.grid[this.y, this.x + 1].shrinking == false)
+            if (this.x < GameState.grid_width-1 && this.grid[this.y, this.x+1].colour == this.grid[this.y, this.x].colour && this.grid[this.y, this.x + 1].shrinking == false && this.grid[this.y, this.x + 1].size > 0.99f)
                 found_bonus++;
-            if (this.x >  0 && this.grid[this.y, this.x-1].colour == this.grid[this.y, this.x].colour && this.grid[this.y, this.x - 1].shrinking == false)
+            if (this.x >  0 && this.grid[this.y, this.x-1].colour == this.grid[this.y, this.x].colour && this.grid[this.y, this.x - 1].shrinking == false && this.grid[this.y, this.x - 1].size > 0.99f)
                 found_bonus++;
 
             if (found_bonus < 1)

@@ -275,7 +275,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
     }
 
-    public class AvatarRenderer
+    public class AvatarRenderer : IDisposable
     {
         public AvatarRenderer(AvatarDescription avatarDescription)
         {
@@ -286,6 +286,10 @@ namespace Microsoft.Xna.Framework.GamerServices
         public Matrix Projection { get; set; }
 
         public void Draw(IList<Matrix> bones, AvatarExpression expression)
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

@@ -85,6 +85,22 @@ namespace SimpleGame.Tests
                 game.Press(Keys.B);
                 Assert.Equal(4, game.State.score);
                 Assert.Equal(3, tiles.Count(n => n.shrinking));
+
+                // A matching tile that is still growing in does not make a group.
+                game.State.grid[3, 1] = new Node(0) { size = 0.5f };
+                game.Press(Keys.B);
+                Assert.Equal(4, game.State.score);
+                Assert.False(game.State.grid[3, 2].shrinking);
+
+                // Cleared tiles are refilled from all of the difficulty's colours.
+                game.State.dificulty = GameState.MODE_EASY;
+                foreach (Node n in game.State.grid)
+                {
+                    n.shrinking = true;
+                    n.size = 0;
+                }
+                game.State.resetKilled();
+                Assert.Contains(game.State.grid.Cast<Node>(), n => n.colour > 3);
             }
         }
 

@@ -28,6 +28,7 @@ namespace SimpleGame.Tests
                 game.StartPlay();
                 game.State.score = 321;
                 game.Drop(Character.TYPE_BAD, game.HitPoint);
+                game.Drop(Character.TYPE_BAD, game.HitPoint);
                 game.Step();
                 Assert.Equal(GameState.STATE_GAME_OVER, game.State.state);
                 Assert.Equal(0, game.Get<int>("whichScore"));
@@ -36,7 +37,7 @@ namespace SimpleGame.Tests
 
                 Stores.theData = new HighScoreData();
                 Stores.Initialize(TestGame.ChooseDevice());
-                Assert.Equal(321, Stores.theData.Score[0]);
+                Assert.Equal(new[] { 321, 0, 0, 0, 0 }, Stores.theData.Score);
                 Assert.Equal(Environment.UserName, Stores.theData.PlayerName[0]);
             }
         }
