@@ -17,9 +17,9 @@ using Microsoft.Xna.Framework.Storage;
 namespace SimpleGame
 {
     /// <summary>
-    /// Main game class. gamestate.state selects the screen: 4 is the title ("press start"), 0 the
-    /// main menu, 1 play, 5 the pause menu and 6 the score table after a loss or the end of the
-    /// trial.
+    /// Main game class. gamestate.state selects the screen: STATE_INTRO is the title ("press
+    /// start"), STATE_MENU the main menu, STATE_GAME play, STATE_QUIT_TO_MENU the pause menu and
+    /// STATE_GAME_OVER the score table after a loss or the end of the trial.
     /// </summary>
     public class GameEngine : Microsoft.Xna.Framework.Game
     {
@@ -639,9 +639,9 @@ namespace SimpleGame
                 return;
             }
 
-            // The simulation steps only in play while help is closed. The pause menu (state 5)
+            // The simulation steps only in play while help is closed. The pause menu
             // freezes the board.
-            if (gamestate.state == 1 && helpActive == false)
+            if (gamestate.state == GameState.STATE_GAME && helpActive == false)
             {
                 updateP(gameTime);
             }
@@ -674,7 +674,7 @@ namespace SimpleGame
             {
                 if (getAFromAnyPad() == true)
                 {
-                    gamestate.state = 4;
+                    gamestate.state = GameState.STATE_INTRO;
                     pleaseSignIn = false;
                 }
                 base.Update(gameTime);
@@ -686,7 +686,7 @@ namespace SimpleGame
 
             // On the title screen, Start picks the pad, opens the storage selector and moves to
             // the main menu.
-            if (gamestate.state == 4)
+            if (gamestate.state == GameState.STATE_INTRO)
             {
                 if (getStartFromAnyPad() == true)
                 {
@@ -696,7 +696,7 @@ namespace SimpleGame
                     Guide.BeginShowStorageDeviceSelector(storageCallback, null);
 
 
-                    gamestate.state = 0;
+                    gamestate.state = GameState.STATE_MENU;
                     hasGamer = true;
 				}
 				if (gamer != null)
@@ -755,21 +755,21 @@ namespace SimpleGame
             
 
 
-            if (gamestate.state == 6)
+            if (gamestate.state == GameState.STATE_GAME_OVER)
             {
                 if (somethingS == true)
                 {
-                    gamestate.state = 0;
+                    gamestate.state = GameState.STATE_MENU;
                 }
             }
-            else if (gamestate.state == 1)
+            else if (gamestate.state == GameState.STATE_GAME)
             {
                 if (helpActive == false)
                 {
                     if (somethingS == true)
                     {
                         soundBank.PlayCue("game paused");
-                        gamestate.state = 5;
+                        gamestate.state = GameState.STATE_QUIT_TO_MENU;
                     }
                 }
 
@@ -778,14 +778,14 @@ namespace SimpleGame
 
 				if (gamer != null)
 				{
-					if (gamestate.dificulty == 6)
+					if (gamestate.dificulty == GameState.MODE_EASY)
 						gamer.Presence.PresenceMode = GamerPresenceMode.PuzzleMode;
-					if (gamestate.dificulty == 4)
+					if (gamestate.dificulty == GameState.MODE_HARD)
 						gamer.Presence.PresenceMode = GamerPresenceMode.PracticeMode;
 				}
 
             }
-            else if (gamestate.state == 0)
+            else if (gamestate.state == GameState.STATE_MENU)
             {
                 // actionMenu returns true while help is showing. The help pages then take the A
                 // press instead of the menu.
@@ -802,7 +802,7 @@ namespace SimpleGame
 						gamer.Presence.PresenceMode = GamerPresenceMode.AtMenu;
                 }
             }
-            else if (gamestate.state == 5)
+            else if (gamestate.state == GameState.STATE_QUIT_TO_MENU)
             {
                 
                 if (actionMenu(3) == false)
@@ -1011,11 +1011,11 @@ namespace SimpleGame
                             explode(adding);
                             removing.Add(c);
                         }
-                        else if (gamestate.state == 1)
+                        else if (gamestate.state == GameState.STATE_GAME)
                         {
 
                             saveHighScoreNow();
-                            gamestate.state = 6;
+                            gamestate.state = GameState.STATE_GAME_OVER;
                             
                         }
                     }
@@ -1232,7 +1232,7 @@ namespace SimpleGame
                 base.Draw(gameTime);
                 return;
             }
-            if (gamestate.state == 6)
+            if (gamestate.state == GameState.STATE_GAME_OVER)
             {
 
                 drawGame();
@@ -1240,15 +1240,15 @@ namespace SimpleGame
                 drawFailToMenu();
 
             }
-            else if (gamestate.state == 1 || gamestate.state == 5)
+            else if (gamestate.state == GameState.STATE_GAME || gamestate.state == GameState.STATE_QUIT_TO_MENU)
             {
                 drawGame();
-                if (gamestate.state == 5)
+                if (gamestate.state == GameState.STATE_QUIT_TO_MENU)
                 {
                     drawQuitToMenu();
                 }
             }
-            else if (gamestate.state == 0 && helpActive == false)
+            else if (gamestate.state == GameState.STATE_MENU && helpActive == false)
             {
                 int shorterSide = height*80/100;
                 spriteBatch.Draw(menu, new Rectangle((width - shorterSide) / 2, (height - shorterSide) / 2, shorterSide, shorterSide), Color.White);
@@ -1272,7 +1272,7 @@ namespace SimpleGame
                 drawOption(spriteBatch, exit, menuoffset == 2, width / 2 +  0, height / 2 + 150);
 
             }
-            else if (gamestate.state == 4)
+            else if (gamestate.state == GameState.STATE_INTRO)
             {
                     spriteBatch.Draw(titlepic, new Rectangle((width - titlepic.Width) / 2, (height - titlepic.Height) / 2, titlepic.Width, titlepic.Height), Color.White);
 
@@ -1440,22 +1440,22 @@ namespace SimpleGame
                     Texture2D tex = black;
                     switch (gamestate.grid[y, x].colour)
                     {
-                        case 0:
+                        case GameState.TYPE_RED:
                             tex = red;
                             break;
 
-                        case 2:
+                        case GameState.TYPE_BLUE:
                             tex = blue;
                             break;
 
-                        case 1:
+                        case GameState.TYPE_GREEN:
                             tex = green;
                             break;
 
-                        case 3:
+                        case GameState.TYPE_YELLOW:
                             tex = yellow;
                             break;
-                        case -1:
+                        case GameState.TYPE_NONE:
                             tex = black;
                             break;
 
@@ -1464,16 +1464,16 @@ namespace SimpleGame
                     float rot = 0;
                     switch (gamestate.grid[y, x].direction)
                     {
-                        case 2:
+                        case Node.DIR_DOWN:
                             rot = MathHelper.ToRadians(180);
                             break;
-                        case 1:
+                        case Node.DIR_LEFT:
                             rot = MathHelper.ToRadians(270);
                             break;
-                        case 3:
+                        case Node.DIR_RIGHT:
                             rot = MathHelper.ToRadians(90);
                             break;
-                        case 0:
+                        case Node.DIR_UP:
                             rot = MathHelper.ToRadians(0);
                             break;
                         
@@ -1821,13 +1821,13 @@ namespace SimpleGame
                 
                 gamestate.level = 0;
                 
-                // Play always starts at difficulty 4. Update maps 4 to practice presence and 6 to
-                // puzzle presence.
-                gamestate.dificulty = 4;
+                // Play always starts at MODE_HARD. Update maps MODE_HARD to practice presence and
+                // MODE_EASY to puzzle presence.
+                gamestate.dificulty = GameState.MODE_HARD;
 
                 NewLevel();
 
-                gamestate.state = 1;
+                gamestate.state = GameState.STATE_GAME;
 
             }
 
@@ -1858,7 +1858,7 @@ namespace SimpleGame
             if (menuoffset == 0)
             {
                 soundBank.PlayCue("resume");
-                gamestate.state = 1;
+                gamestate.state = GameState.STATE_GAME;
 
             }
 
@@ -1867,7 +1867,7 @@ namespace SimpleGame
                 soundBank.PlayCue("help");
                 // Help from the pause menu returns to play state with help open. Update skips the
                 // simulation while help is active.
-                gamestate.state = 1;
+                gamestate.state = GameState.STATE_GAME;
                 helpActive = true;
                 helpPage = 0;
                 reset = false;
@@ -1879,7 +1879,7 @@ namespace SimpleGame
                 // Play "MELTDOWN MOON" cue
 				soundBank.PlayCue("meltdownmoon");
 
-                gamestate.state = 0;
+                gamestate.state = GameState.STATE_MENU;
             }
         }
     }
