@@ -288,10 +288,9 @@ namespace SimpleGame
             width = graphics.GraphicsDevice.Viewport.Width;
             height = graphics.GraphicsDevice.Viewport.Height;
 
-            tilew = 40;
             // The grid takes about 80% of the screen width, split evenly between the columns.
             // Integer division drops the remainder before the multiply: a width of 1366 gives
-            // 13*80 = 1040, not 1092. The 40 on the line above is always overwritten.
+            // 13*80 = 1040, not 1092.
             tilew = (width/100 * 80) / GameState.grid_width;
 
             // Centres the grid. Whatever width the integer division left over is split evenly
@@ -867,8 +866,6 @@ namespace SimpleGame
         /// </summary>
         static public void explode(ArrayList inhere)
         {
-            Random bad = new Random();
-
             Character my_star = new Character(Character.TYPE_EXPLODE);
 
             my_star.locSize.Width = tilew*3;
@@ -889,8 +886,6 @@ namespace SimpleGame
         /// </summary>
         static public void showInfo(int type)
         {
-            Random bad = new Random();
-
             Character my_star = new Character(type);
 
             my_star.locSize.Width = combo_bonus.Width/2;
@@ -1125,17 +1120,11 @@ namespace SimpleGame
         /// </summary>
         private void drawOption(SpriteBatch sb, Texture2D tex, bool focus, int x, int y)
         {
-            
-            int tg_w = tex.Width;
-            int tg_h = tex.Height;
-
             float tf_size = 1.0f;
 
             if (focus == false)
             {
-                tf_size = (float)1 / 3;
-                tg_w /= 3;
-                tg_h /= 3;
+                tf_size = 1f / 3;
             }
            
             sb.Draw(tex, new Vector2(x, y), null, Color.WhiteSmoke, focus ? (float)Math.Sin(egtf/5) / 8 : 0, new Vector2(tex.Width/2, tex.Height/2), tf_size, SpriteEffects.None, 0f);

@@ -175,7 +175,7 @@ namespace SimpleGame
                 this.grid[y, x].shrinking = true;
                 // Each tile scores (1 + 0.5*killed) * (1 + 0.3*level), truncated. For example,
                 // killed 2 and level 1 give 2 * 1.3 = 2.6, which becomes 2.
-                this.score+=(int)((1) * ((killed * 0.5) + 1) *((level * 0.3)+1));
+                this.score+=(int)(((killed * 0.5) + 1) *((level * 0.3)+1));
                 this.scoreAndLevel();
                 this.killed++;
                 
