@@ -88,7 +88,7 @@ namespace SimpleGame
         /// Animation clock. It grows by 0.1 per Update and drives the sine wobbles of the menu
         /// options, the selected tile and the title text.
         /// </summary>
-        double egtf = 0;
+        double animationClock = 0;
 
      
         static GameState gamestate = new GameState();
@@ -170,11 +170,11 @@ namespace SimpleGame
                 return;
             }
             waitingWarning = null;
-            string[] a = { "Ok" };
+            string[] buttons = { "Ok" };
             
             Guide.BeginShowMessageBox(
         "Captain Meltdown says:",
-        warning, a, 0,
+        warning, buttons, 0,
         MessageBoxIcon.Alert,
         nothing, null);
             
@@ -191,11 +191,11 @@ namespace SimpleGame
                 return;
             }
             waitingQuitMessage = null;
-            string[] a = { "Quit" };
+            string[] buttons = { "Quit" };
 
             Guide.BeginShowMessageBox(
         "Captain Meltdown says:",
-        warning, a, 0,
+        warning, buttons, 0,
         MessageBoxIcon.Alert,
         thenQuit, null);
 
@@ -515,17 +515,17 @@ namespace SimpleGame
             {
                 if (gamer != null)
                 {
-                    bool stillHereStillHere = false;
+                    bool stillSignedIn = false;
                     // The gamer is kept only while still present in the signed-in list. Otherwise
                     // all profile and avatar state is dropped and the sign-in prompt is raised.
                     foreach (SignedInGamer g in Gamer.SignedInGamers)
                     {
                         if (g == gamer)
-                            stillHereStillHere = true;
+                            stillSignedIn = true;
 
                     }
 
-                    if (stillHereStillHere == false)
+                    if (stillSignedIn == false)
                     {
                         gamer = null;
                         profile = null;
@@ -642,7 +642,7 @@ namespace SimpleGame
             // freezes the board.
             if (gamestate.state == GameState.STATE_GAME && helpActive == false)
             {
-                updateP(gameTime);
+                updatePlayers(gameTime);
             }
 
             if (hasGamer == true)
@@ -678,7 +678,7 @@ namespace SimpleGame
                 }
                 base.Update(gameTime);
 
-                egtf += 0.1;
+                animationClock += 0.1;
 
                 return;
             }
@@ -705,7 +705,7 @@ namespace SimpleGame
 
                 base.Update(gameTime);
 
-                egtf += 0.1;
+                animationClock += 0.1;
                 return;
             }
 
@@ -718,21 +718,21 @@ namespace SimpleGame
             }
 
 
-            bool somethingS = false;
-            bool somethingA = false;
+            bool startPressed = false;
+            bool aPressed = false;
             // Edge detection: A or Start counts once per press. Start, A and B must all be
             // released before the next press is accepted.
             if (reset_menu == true)
             {
                 if (GamePad.GetState(pad).Buttons.A == ButtonState.Pressed)
                 {
-                    somethingA = true;
+                    aPressed = true;
                     reset_menu = false;
                 }
 
                 if (GamePad.GetState(pad).Buttons.Start == ButtonState.Pressed)
                 {
-                    somethingS = true;
+                    startPressed = true;
                     reset_menu = false;
                 }
             }
@@ -756,7 +756,7 @@ namespace SimpleGame
 
             if (gamestate.state == GameState.STATE_GAME_OVER)
             {
-                if (somethingS == true)
+                if (startPressed == true)
                 {
                     gamestate.state = GameState.STATE_MENU;
                 }
@@ -765,7 +765,7 @@ namespace SimpleGame
             {
                 if (helpActive == false)
                 {
-                    if (somethingS == true)
+                    if (startPressed == true)
                     {
                         soundBank.PlayCue("game paused");
                         gamestate.state = GameState.STATE_QUIT_TO_MENU;
@@ -790,7 +790,7 @@ namespace SimpleGame
                 // press instead of the menu.
                 if (actionMenu(3) == false)
                 {
-                    if (somethingA == true)
+                    if (aPressed == true)
                     {
                        
                         doMenuAction();
@@ -806,7 +806,7 @@ namespace SimpleGame
                 
                 if (actionMenu(3) == false)
                 {
-                    if (somethingA == true)
+                    if (aPressed == true)
                     {
                         doMenuActionInGame();
 
@@ -819,7 +819,7 @@ namespace SimpleGame
 
             base.Update(gameTime);
 
-            egtf += 0.1;
+            animationClock += 0.1;
         }
 
 
@@ -846,13 +846,13 @@ namespace SimpleGame
 
         static public void fuel()
         {
-            Random bad = new Random();
+            Random random = new Random();
 
             Character my_fuel = new Character(Character.TYPE_SHIELD);
 
             my_fuel.locSize.Width = 30;
             my_fuel.locSize.Height = 30;
-            my_fuel.locSize.X = bad.Next(GameState.grid_width * tilew)+xoff;
+            my_fuel.locSize.X = random.Next(GameState.grid_width * tilew)+xoff;
             my_fuel.locSize.Y = -60;
             my_fuel.speed = new Vector2(1, 0);
             my_fuel.rotspeed = 0.1f;
@@ -866,18 +866,18 @@ namespace SimpleGame
         /// </summary>
         static public void explode(ArrayList inhere)
         {
-            Character my_star = new Character(Character.TYPE_EXPLODE);
+            Character my_explosion = new Character(Character.TYPE_EXPLODE);
 
-            my_star.locSize.Width = tilew*3;
-            my_star.locSize.Height = tilew*3;
+            my_explosion.locSize.Width = tilew*3;
+            my_explosion.locSize.Height = tilew*3;
             // spx/spy are grid-local, so this box is placed without xoff/yoff.
-            my_star.locSize.X = (int)gamestate.spx + my_star.locSize.Width / 2 - 30;
-            my_star.locSize.Y = (int)gamestate.spy + my_star.locSize.Width / 2 - 40;
-            my_star.speed = new Vector2(0, 0);
-            my_star.rotspeed = 0.1f;
-            my_star.shrink = 1;
+            my_explosion.locSize.X = (int)gamestate.spx + my_explosion.locSize.Width / 2 - 30;
+            my_explosion.locSize.Y = (int)gamestate.spy + my_explosion.locSize.Width / 2 - 40;
+            my_explosion.speed = new Vector2(0, 0);
+            my_explosion.rotspeed = 0.1f;
+            my_explosion.shrink = 1;
 
-            inhere.Add(my_star);
+            inhere.Add(my_explosion);
         }
 
         /// <summary>
@@ -886,27 +886,27 @@ namespace SimpleGame
         /// </summary>
         static public void showInfo(int type)
         {
-            Character my_star = new Character(type);
+            Character my_info = new Character(type);
 
-            my_star.locSize.Width = combo_bonus.Width/2;
-            my_star.locSize.Height = combo_bonus.Height/2;
-            my_star.locSize.X = (int)gamestate.spx;
-            my_star.locSize.Y = (int)gamestate.spy;
+            my_info.locSize.Width = combo_bonus.Width/2;
+            my_info.locSize.Height = combo_bonus.Height/2;
+            my_info.locSize.X = (int)gamestate.spx;
+            my_info.locSize.Y = (int)gamestate.spy;
 
             if (type == Character.TYPE_LEVEL)
             {
                 soundBank.PlayCue("level up");
-                my_star.speed = new Vector2(2, 0);
+                my_info.speed = new Vector2(2, 0);
             }
             else
             {
                 soundBank.PlayCue("combo");
-                my_star.speed = new Vector2(-2, 0);
+                my_info.speed = new Vector2(-2, 0);
             }
 
-            my_star.rotspeed = 0.001f;
+            my_info.rotspeed = 0.001f;
           
-            characters.Add(my_star);
+            characters.Add(my_info);
         }
 
 
@@ -915,7 +915,7 @@ namespace SimpleGame
         /// One simulation step. Additions and removals are collected in lists and applied after the
         /// loop, because the characters ArrayList cannot change while foreach walks it.
         /// </summary>
-        protected void updateP(GameTime gameTime)
+        protected void updatePlayers(GameTime gameTime)
         {
             if (Guide.IsVisible)
                 return;
@@ -950,21 +950,21 @@ namespace SimpleGame
 
                 if (c.type == Character.TYPE_EXPLODE)
                 {
-                    Character my_thing = new Character(Character.TYPE_FIRE);
+                    Character my_fire = new Character(Character.TYPE_FIRE);
 
 
                     // Fire particles are up to half the explosion's width, with a random velocity
                     // from -5 to 4 on each axis.
-                    my_thing.locSize.Width = r.Next(c.locSize.Width / 2);
-                    my_thing.locSize.Height = my_thing.locSize.Width;
-                    my_thing.locSize.X = c.locSize.X  + c.locSize.Width / 2 - my_thing.locSize.Width;
-                    my_thing.locSize.Y = c.locSize.Y  + c.locSize.Width / 2 - my_thing.locSize.Width;
-                    my_thing.speed = new Vector2(r.Next(10) - 5, r.Next(10) - 5);
-                    my_thing.rotspeed = 0.5f;
-                    my_thing.shrink = 1;
-                    my_thing.decay = 1;
+                    my_fire.locSize.Width = r.Next(c.locSize.Width / 2);
+                    my_fire.locSize.Height = my_fire.locSize.Width;
+                    my_fire.locSize.X = c.locSize.X  + c.locSize.Width / 2 - my_fire.locSize.Width;
+                    my_fire.locSize.Y = c.locSize.Y  + c.locSize.Width / 2 - my_fire.locSize.Width;
+                    my_fire.speed = new Vector2(r.Next(10) - 5, r.Next(10) - 5);
+                    my_fire.rotspeed = 0.5f;
+                    my_fire.shrink = 1;
+                    my_fire.decay = 1;
 
-                    adding.Add(my_thing);
+                    adding.Add(my_fire);
 
                     // Nested walk over the same list. It only reads, so it is allowed inside the
                     // outer foreach.
@@ -1053,17 +1053,17 @@ namespace SimpleGame
             // Make fire particles as we are flying. 
 			if (gamestate.flying == 1)
 			{
-				Character my_new_smoke = new Character(Character.TYPE_FIRE);
+				Character my_fire = new Character(Character.TYPE_FIRE);
 
-				my_new_smoke.locSize.Width = r.Next(30);
-				my_new_smoke.locSize.Height = my_new_smoke.locSize.Width;
-				my_new_smoke.locSize.X = (int)gamestate.spx + 10 + xoff;
-				my_new_smoke.locSize.Y = (int)gamestate.spy + 20 + yoff;
-				my_new_smoke.speed = new Vector2(2 + r.Next(3), r.Next(4) - 2);
-				my_new_smoke.rotspeed = 0.5f;
-				my_new_smoke.shrink = 1;
-				my_new_smoke.decay = 1;
-				adding.Add(my_new_smoke);
+				my_fire.locSize.Width = r.Next(30);
+				my_fire.locSize.Height = my_fire.locSize.Width;
+				my_fire.locSize.X = (int)gamestate.spx + 10 + xoff;
+				my_fire.locSize.Y = (int)gamestate.spy + 20 + yoff;
+				my_fire.speed = new Vector2(2 + r.Next(3), r.Next(4) - 2);
+				my_fire.rotspeed = 0.5f;
+				my_fire.shrink = 1;
+				my_fire.decay = 1;
+				adding.Add(my_fire);
             }
 
 
@@ -1116,18 +1116,18 @@ namespace SimpleGame
 
         /// <summary>
         /// An unfocused option is drawn at a third of its size. A focused one is full size and
-        /// rocks gently with egtf.
+        /// rocks gently with animationClock.
         /// </summary>
         private void drawOption(SpriteBatch sb, Texture2D tex, bool focus, int x, int y)
         {
-            float tf_size = 1.0f;
+            float scale = 1.0f;
 
             if (focus == false)
             {
-                tf_size = 1f / 3;
+                scale = 1f / 3;
             }
            
-            sb.Draw(tex, new Vector2(x, y), null, Color.WhiteSmoke, focus ? (float)Math.Sin(egtf/5) / 8 : 0, new Vector2(tex.Width/2, tex.Height/2), tf_size, SpriteEffects.None, 0f);
+            sb.Draw(tex, new Vector2(x, y), null, Color.WhiteSmoke, focus ? (float)Math.Sin(animationClock/5) / 8 : 0, new Vector2(tex.Width/2, tex.Height/2), scale, SpriteEffects.None, 0f);
            
             
         }
@@ -1159,8 +1159,8 @@ namespace SimpleGame
             spriteBatch.Draw(backgroundTexture, source, Color.White);
 
 
-            spriteBatch.Draw(overlay2, new Rectangle(width - overlay2.Width / 2 - (int)( Math.Sin(egtf/20) * 10) , (height - overlay2.Height / 2) / 2, overlay2.Width / 2, overlay2.Height / 2), Color.White);
-            spriteBatch.Draw(overlay, new Rectangle(20 + (int)(Math.Sin(egtf/10)*10), (height - overlay.Height / 2) / 2, overlay.Width / 2, overlay.Height / 2), Color.White);
+            spriteBatch.Draw(overlay2, new Rectangle(width - overlay2.Width / 2 - (int)( Math.Sin(animationClock/20) * 10) , (height - overlay2.Height / 2) / 2, overlay2.Width / 2, overlay2.Height / 2), Color.White);
+            spriteBatch.Draw(overlay, new Rectangle(20 + (int)(Math.Sin(animationClock/10)*10), (height - overlay.Height / 2) / 2, overlay.Width / 2, overlay.Height / 2), Color.White);
 
 
 
@@ -1169,7 +1169,7 @@ namespace SimpleGame
 
 
             spriteBatch.Draw(character, new Vector2(gamestate.x * tilew + xoff + tilew / 2, gamestate.y * tilew + yoff + tilew / 2), null, Color.WhiteSmoke, 
-                (float)Math.Sin(egtf/10), new Vector2(tilew, tilew), 1f, SpriteEffects.None, 0f);
+                (float)Math.Sin(animationClock/10), new Vector2(tilew, tilew), 1f, SpriteEffects.None, 0f);
 
 
             // Full-screen prompts take priority in this order: signed out, all levels clear,
@@ -1271,7 +1271,7 @@ namespace SimpleGame
 
                     }
 
-                    spriteBatch.DrawString(font, "press start", new Vector2((width - font.MeasureString("press start").X) / 2, (height - titlepic.Height) / 2 + titlepic.Height + (int)(Math.Sin(egtf) * 10)), Color.White);
+                    spriteBatch.DrawString(font, "press start", new Vector2((width - font.MeasureString("press start").X) / 2, (height - titlepic.Height) / 2 + titlepic.Height + (int)(Math.Sin(animationClock) * 10)), Color.White);
             }
 
             if (helpActive == true)
@@ -1376,7 +1376,7 @@ namespace SimpleGame
             // One small icon per held shield, stacked 15 pixels apart beside the player.
             for (int i = 0; i < gamestate.shields; i++)
             {
-                spriteBatch.Draw(character, new Rectangle(xoff + (int)gamestate.spx + 25, yoff + (int)gamestate.spy - 15 + i * 15, 15, 15), null, Color.White, (float)egtf, new Vector2(character.Width / 2, character.Height / 2), SpriteEffects.None, 0f);
+                spriteBatch.Draw(character, new Rectangle(xoff + (int)gamestate.spx + 25, yoff + (int)gamestate.spy - 15 + i * 15, 15, 15), null, Color.White, (float)animationClock, new Vector2(character.Width / 2, character.Height / 2), SpriteEffects.None, 0f);
             }
 
 
@@ -1479,7 +1479,7 @@ namespace SimpleGame
                     }
                     else
                     {
-                        drawRotmenu(x, y, gamestate.grid[y, x].size, rot, tex);
+                        drawRotTile(x, y, gamestate.grid[y, x].size, rot, tex);
                     }
 
 
@@ -1487,8 +1487,8 @@ namespace SimpleGame
             }
             // Origin uses the red texture's size for every tile, so all tile textures are assumed
             // to share its dimensions.
-            spriteBatch.Draw(texSelected, new Rectangle((int)(gamestate.x * tilew + xoff + tilew / 2) + (int)(10 * Math.Sin(egtf)),
-                (int)(gamestate.y * tilew + yoff + tilew / 2) + (int)(10 * Math.Cos(egtf)),
+            spriteBatch.Draw(texSelected, new Rectangle((int)(gamestate.x * tilew + xoff + tilew / 2) + (int)(10 * Math.Sin(animationClock)),
+                (int)(gamestate.y * tilew + yoff + tilew / 2) + (int)(10 * Math.Cos(animationClock)),
                 (int)(tilew * sizeSelected), 
                 (int)(tilew * sizeSelected)), 
                 null, colSelected, 
@@ -1517,15 +1517,15 @@ namespace SimpleGame
 
         }
 
-        private void drawRotmenu(int x, int y, float size, float rot, Texture2D graph)
+        private void drawRotTile(int x, int y, float size, float rot, Texture2D graph)
         {
             if (rot == MathHelper.ToRadians(180))
-                drawRotExactmenu(x * tilew + xoff + tilew / 2, y * tilew + yoff + tilew / 2, tilew, tilew, size, rot, graph);
+                drawRotExactTile(x * tilew + xoff + tilew / 2, y * tilew + yoff + tilew / 2, tilew, tilew, size, rot, graph);
             else
-                drawRotExactmenu(x * tilew + xoff + tilew / 2, y * tilew + yoff + tilew / 2, tilew, tilew, size, rot, graph);
+                drawRotExactTile(x * tilew + xoff + tilew / 2, y * tilew + yoff + tilew / 2, tilew, tilew, size, rot, graph);
 
         }
-        private void drawRotExactmenu(int x, int y, int w, int h, float size, float rot, Texture2D graph)
+        private void drawRotExactTile(int x, int y, int w, int h, float size, float rot, Texture2D graph)
         {
             spriteBatch.Draw(graph, new Rectangle(x, y, (int)(w * size), (int)(h * size)), null, Color.White, rot, new Vector2(red.Width / 2, red.Height / 2), SpriteEffects.None, 0f);
 

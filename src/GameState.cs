@@ -113,19 +113,19 @@ namespace SimpleGame
 
         public int destroySelected()
         {
-            int found_bonus = 0;
+            int matching_neighbours = 0;
             // Counts same-coloured neighbours that are full size and not shrinking, the ones destroy
             // clears. A lone tile (count 0) is not cleared and scores nothing.
             if (this.y < GameState.grid_height -1 && this.grid[this.y+1,this.x].colour == this.grid[this.y, this.x].colour && this.grid[this.y + 1, this.x].shrinking == false && this.grid[this.y + 1, this.x].size > 0.99f)
-                found_bonus++;
+                matching_neighbours++;
             if (this.y > 0 && this.grid[this.y - 1, this.x].colour == this.grid[this.y, this.x].colour && this.grid[this.y - 1, this.x].shrinking == false && this.grid[this.y - 1, this.x].size > 0.99f)
-                found_bonus++;
+                matching_neighbours++;
             if (this.x < GameState.grid_width-1 && this.grid[this.y, this.x+1].colour == this.grid[this.y, this.x].colour && this.grid[this.y, this.x + 1].shrinking == false && this.grid[this.y, this.x + 1].size > 0.99f)
-                found_bonus++;
+                matching_neighbours++;
             if (this.x >  0 && this.grid[this.y, this.x-1].colour == this.grid[this.y, this.x].colour && this.grid[this.y, this.x - 1].shrinking == false && this.grid[this.y, this.x - 1].size > 0.99f)
-                found_bonus++;
+                matching_neighbours++;
 
-            if (found_bonus < 1)
+            if (matching_neighbours < 1)
                 return 0;
 
             // killed carries over between calls and is cleared only here, once it is above 5.
@@ -189,11 +189,11 @@ namespace SimpleGame
         {
             // Level is score / 100, so 350 gives 3. It only rises, and stops changing once score
             // reaches 10000.
-            int tempCalc = (score/100);
-            if (level < tempCalc && tempCalc < 100)
+            int newLevel = (score/100);
+            if (level < newLevel && newLevel < 100)
             {
                 GameEngine.showInfo(Character.TYPE_LEVEL);
-                this.level = tempCalc;
+                this.level = newLevel;
                 GameEngine.avatarDance();
                 // Level can jump several steps at once, so fuel is granted only when the new level
                 // is itself a multiple of 5.
