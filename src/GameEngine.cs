@@ -623,9 +623,9 @@ namespace SimpleGame
         {
             audioEngine.Update();
 
-            if (waitingWarning != null && Guide.IsVisible == false)
+            if (waitingWarning != null)
                 storageWarning(waitingWarning);
-            if (waitingQuitMessage != null && Guide.IsVisible == false)
+            if (waitingQuitMessage != null)
                 messageBeforeQuit(waitingQuitMessage);
 
             // The trial ends a run once the score passes 1200. The score is saved first, so the
